@@ -143,8 +143,8 @@ namespace APP_TEMPLATE_DOC
 
             ((Microsoft.Office.Interop.Word._Application)word_app.Application).Quit(ref t2, ref t3, ref t4);
             // Quit closes Word; releasing the reference lets the process exit once nothing else
-            // holds it.
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(word_app);            
+            // holds it. Only a COM object can be released.
+            if (System.Runtime.InteropServices.Marshal.IsComObject(word_app)) System.Runtime.InteropServices.Marshal.ReleaseComObject(word_app);            
         }
     }
 }
