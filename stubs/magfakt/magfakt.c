@@ -267,10 +267,14 @@ SQLRETURN SQL_API SQLGetData(SQLHSTMT h, SQLUSMALLINT col, SQLSMALLINT ctype, SQ
     /* A string comes in parts over successive calls for the same column. */
     if (s->gd_col != col) s->gd_col = col, s->gd_off = 0;
     int unit = ctype == SQL_C_WCHAR ? sizeof(SQLWCHAR) : 1;
-    SQLWCHAR *wide = malloc((strlen(value) + 1) * sizeof(SQLWCHAR));
+    SQLWCHAR *wide = NULL;
     const char *bytes = value;
     SQLLEN total = strlen(value);
-    if (unit > 1) total = to_utf16((const unsigned char *)value, wide) * unit, bytes = (const char *)wide;
+    if (unit > 1) {
+        wide = malloc((total + 1) * sizeof(SQLWCHAR));
+        total = to_utf16((const unsigned char *)value, wide) * unit;
+        bytes = (const char *)wide;
+    }
     SQLLEN left = total - s->gd_off, fits = max < unit ? 0 : (max / unit - 1) * unit;
     if (left <= 0 && s->gd_off > 0) { free(wide); return SQL_NO_DATA; }
     SQLLEN n = left < fits ? left : fits;
