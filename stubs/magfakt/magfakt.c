@@ -18,6 +18,8 @@
 
 #define CALL "{call stany_zalverix@teltelin(?)}"
 #define COLS 5
+/* The length of an ODBC string argument that may be SQL_NTS. */
+#define LEN(s, n) ((n) == SQL_NTS ? (int)strlen((char *)(s)) : (int)(n))
 
 typedef struct { char state[6]; char msg[512]; } diag;
 typedef struct { diag d; } env;
@@ -116,7 +118,7 @@ SQLRETURN SQL_API SQLDriverConnect(SQLHDBC h, SQLHWND hwnd, SQLCHAR *in, SQLSMAL
 {
     dbc *con = h;
     char str[2048], dsn[256] = "", uid[256] = "", pwd[256] = "", want_uid[256], want_pwd[256];
-    snprintf(str, sizeof str, "%.*s", inlen == SQL_NTS ? (int)strlen((char *)in) : inlen, (char *)in);
+    snprintf(str, sizeof str, "%.*s", LEN(in, inlen), (char *)in);
     clear(con);
     for (char *save, *kv = strtok_r(str, ";", &save); kv; kv = strtok_r(NULL, ";", &save)) {
         char *eq = strchr(kv, '=');
@@ -132,7 +134,7 @@ SQLRETURN SQL_API SQLDriverConnect(SQLHDBC h, SQLHWND hwnd, SQLCHAR *in, SQLSMAL
     if (strcmp(uid, want_uid) || strcmp(pwd, want_pwd))
         return report(SQL_ERROR, con, "28000", "Login failed for user '%s'", uid);
     if (out) {
-        snprintf((char *)out, outmax, "%.*s", inlen == SQL_NTS ? (int)strlen((char *)in) : inlen, (char *)in);
+        snprintf((char *)out, outmax, "%.*s", LEN(in, inlen), (char *)in);
         if (outlen) *outlen = strlen((char *)out);
     }
     return SQL_SUCCESS;
@@ -181,19 +183,16 @@ SQLRETURN SQL_API SQLExecDirect(SQLHSTMT h, SQLCHAR *text, SQLINTEGER textlen)
 {
     stmt *s = h;
     char sql[1024], base[1024] = "";
-    snprintf(sql, sizeof sql, "%.*s", textlen == SQL_NTS ? (int)strlen((char *)text) : (int)textlen, (char *)text);
+    snprintf(sql, sizeof sql, "%.*s", LEN(text, textlen), (char *)text);
     clear(s);
     free_rows(s);
     if (strcasecmp(sql, CALL)) return report(SQL_ERROR, s, "42000", "statement not supported: %s", sql);
     if (!s->pval) return report(SQL_ERROR, s, "07002", "no value bound for the base name");
     if (!s->plen || *s->plen != SQL_NULL_DATA) {
         long n = s->plen && *s->plen != SQL_NTS ? *s->plen : -1;
-        if (s->ptype == SQL_C_WCHAR) {
-            SQLWCHAR w[300] = {0};
-            long units = n < 0 ? 299 : n / 2 > 299 ? 299 : n / 2;
-            memcpy(w, s->pval, units * 2);
-            to_utf8(w, units, base);
-        } else
+        if (s->ptype == SQL_C_WCHAR)
+            to_utf8(s->pval, n < 0 || n / 2 > 299 ? 299 : n / 2, base);
+        else
             snprintf(base, 300, "%.*s", n < 0 ? 299 : (int)n, (char *)s->pval);
     }
     FILE *f = fopen(s->con->stock, "r");
