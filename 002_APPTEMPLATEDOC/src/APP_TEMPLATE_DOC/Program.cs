@@ -62,89 +62,99 @@ namespace APP_TEMPLATE_DOC
             object tmps = false;
             object readOnly = false;
 
-            word_app.Visible = false;
-            object arg1 = filepath;
-            object arg2 = saveto;
-            object arg7 = temp;
-            // The twelfth Open parameter is Visible, so false opens the source without a visible
-            // window.
-            aDoc = word_app.Documents.Open(ref arg1, ref paramMissing, ref tmps, ref paramMissing,
-            ref paramMissing, ref paramMissing, ref paramMissing, ref
-            paramMissing, ref paramMissing, ref paramMissing, ref paramMissing,
-            ref readOnly, ref paramMissing, ref paramMissing, ref paramMissing,
-            ref paramMissing);
-
-            // Activate first so ActiveWindow and Selection refer to this document, not whichever
-            // one Word last focused.
-            aDoc.Activate();
-            // Update the source fields before copying so the pasted results show current values.
-            aDoc.Fields.Update();
-            aDoc.ActiveWindow.Selection.WholeStory();
-            aDoc.ActiveWindow.Selection.CopyFormat();            
-            // Copy goes through the clipboard, which the Paste below reads.
-            aDoc.ActiveWindow.Selection.Copy();
-            bDoc = word_app.Documents.Open(ref arg7, ref paramMissing, ref paramMissing,
-            ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing,
-            ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing,
-            ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing,
-            ref paramMissing);
-            bDoc.Activate();
-            // Pastes at the template's current selection, keeping the template's own content,
-            // headers and footers around it.
-            bDoc.ActiveWindow.Selection.Paste();
-            object format = System.Reflection.Missing.Value;
-            object pass = System.Reflection.Missing.Value;
-            // After this save bDoc is the output file, so the later save writes there again and
-            // the template file on disk stays as opened.
-            ref object zzz = ref paramMissing;
-            ((Microsoft.Office.Interop.Word._Document)bDoc).SaveAs(ref arg2, ref format, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref paramMissing, ref pass, ref pass);
-
-            // Document.Fields covers only the main text, so header and footer fields are updated
-            // separately through each section's Headers and Footers.
-            foreach (Microsoft.Office.Interop.Word.Section s in bDoc.Sections)
+            try
             {
-                bDoc.Fields.Update();
-                Microsoft.Office.Interop.Word.HeadersFooters head_list = s.Headers;
+                word_app.Visible = false;
+                object arg1 = filepath;
+                object arg2 = saveto;
+                object arg7 = temp;
+                // The twelfth Open parameter is Visible, so false opens the source without a visible
+                // window.
+                aDoc = word_app.Documents.Open(ref arg1, ref paramMissing, ref tmps, ref paramMissing,
+                ref paramMissing, ref paramMissing, ref paramMissing, ref
+                paramMissing, ref paramMissing, ref paramMissing, ref paramMissing,
+                ref readOnly, ref paramMissing, ref paramMissing, ref paramMissing,
+                ref paramMissing);
 
-                foreach (Microsoft.Office.Interop.Word.HeaderFooter hd in head_list)
+                // Activate first so ActiveWindow and Selection refer to this document, not whichever
+                // one Word last focused.
+                aDoc.Activate();
+                // Update the source fields before copying so the pasted results show current values.
+                aDoc.Fields.Update();
+                aDoc.ActiveWindow.Selection.WholeStory();
+                aDoc.ActiveWindow.Selection.CopyFormat();            
+                // Copy goes through the clipboard, which the Paste below reads.
+                aDoc.ActiveWindow.Selection.Copy();
+                bDoc = word_app.Documents.Open(ref arg7, ref paramMissing, ref paramMissing,
+                ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing,
+                ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing,
+                ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing,
+                ref paramMissing);
+                bDoc.Activate();
+                // Pastes at the template's current selection, keeping the template's own content,
+                // headers and footers around it.
+                bDoc.ActiveWindow.Selection.Paste();
+                object format = System.Reflection.Missing.Value;
+                object pass = System.Reflection.Missing.Value;
+                // After this save bDoc is the output file, so the later save writes there again and
+                // the template file on disk stays as opened.
+                ref object zzz = ref paramMissing;
+                ((Microsoft.Office.Interop.Word._Document)bDoc).SaveAs(ref arg2, ref format, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref paramMissing, ref pass, ref pass);
+
+                // Document.Fields covers only the main text, so header and footer fields are updated
+                // separately through each section's Headers and Footers.
+                foreach (Microsoft.Office.Interop.Word.Section s in bDoc.Sections)
                 {
-                    Microsoft.Office.Interop.Word.Fields fd = hd.Range.Fields;
-                    foreach (Microsoft.Office.Interop.Word.Field f in fd)
+                    bDoc.Fields.Update();
+                    Microsoft.Office.Interop.Word.HeadersFooters head_list = s.Headers;
+
+                    foreach (Microsoft.Office.Interop.Word.HeaderFooter hd in head_list)
                     {
-                        f.Update();
+                        Microsoft.Office.Interop.Word.Fields fd = hd.Range.Fields;
+                        foreach (Microsoft.Office.Interop.Word.Field f in fd)
+                        {
+                            f.Update();
+                        }
+                    }
+
+                    Microsoft.Office.Interop.Word.HeadersFooters foot_list = s.Footers;
+                    foreach (Microsoft.Office.Interop.Word.HeaderFooter ft in foot_list)
+                    {
+                        Microsoft.Office.Interop.Word.Fields fd = ft.Range.Fields;
+                        foreach (Microsoft.Office.Interop.Word.Field f in fd)
+                        {
+                            f.Update();
+                        }
                     }
                 }
 
-                Microsoft.Office.Interop.Word.HeadersFooters foot_list = s.Footers;
-                foreach (Microsoft.Office.Interop.Word.HeaderFooter ft in foot_list)
-                {
-                    Microsoft.Office.Interop.Word.Fields fd = ft.Range.Fields;
-                    foreach (Microsoft.Office.Interop.Word.Field f in fd)
-                    {
-                        f.Update();
-                    }
-                }
+
+                // Saves again after the field updates so the stored file holds the refreshed results.
+                object format4 = System.Reflection.Missing.Value;
+                object format3 = System.Reflection.Missing.Value;
+                object format2 = System.Reflection.Missing.Value;
+                ((Microsoft.Office.Interop.Word._Document)bDoc).SaveAs(ref arg2, ref format4, ref format3, ref format2);
+
+                object m = Type.Missing;
+                // false is wdDoNotSaveChanges: hidden Word can't ask whether to save, and the source
+                // stays as it is on disk after its fields were updated.
+                object noSave = false;
+
+                ((Microsoft.Office.Interop.Word._Document)aDoc).Close(ref noSave, ref m, ref m);
+                ((Microsoft.Office.Interop.Word._Document)bDoc).Close(ref noSave, ref m, ref m);
             }
+            finally
+            {
+                object t2 = false;
+                object t3 = Type.Missing;
+                object t4 = Type.Missing;
 
-
-            // Saves again after the field updates so the stored file holds the refreshed results.
-            object format4 = System.Reflection.Missing.Value;
-            object format3 = System.Reflection.Missing.Value;
-            object format2 = System.Reflection.Missing.Value;
-            ((Microsoft.Office.Interop.Word._Document)bDoc).SaveAs(ref arg2, ref format4, ref format3, ref format2);
-
-            object m = Type.Missing;
-
-            ((Microsoft.Office.Interop.Word._Document)aDoc).Close(ref m, ref m, ref m);
-            ((Microsoft.Office.Interop.Word._Document)bDoc).Close(ref m, ref m, ref m);
-            object t2 = Type.Missing;
-            object t3 = Type.Missing;
-            object t4 = Type.Missing;
-
-            ((Microsoft.Office.Interop.Word._Application)word_app.Application).Quit(ref t2, ref t3, ref t4);
-            // Quit closes Word; releasing the reference lets the process exit once nothing else
-            // holds it. Only a COM object can be released.
-            if (System.Runtime.InteropServices.Marshal.IsComObject(word_app)) System.Runtime.InteropServices.Marshal.ReleaseComObject(word_app);            
+                ((Microsoft.Office.Interop.Word._Application)word_app.Application).Quit(ref t2, ref t3, ref t4);
+                // Quit closes Word, and without saving whatever a failure above left open; releasing
+                // the reference lets the process exit once nothing else holds it. Only a COM object
+                // can be released.
+                if (System.Runtime.InteropServices.Marshal.IsComObject(word_app)) System.Runtime.InteropServices.Marshal.ReleaseComObject(word_app);            
+            }
         }
     }
 }
