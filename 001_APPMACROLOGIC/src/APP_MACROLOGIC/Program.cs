@@ -262,8 +262,8 @@ namespace APP_MACROLOGIC
 
 
 
-                wt.WriteAttributeString("xsi", "noNamespaceSchemaLocation",null, "app_mat.xsd");
                 wt.WriteAttributeString("xmlns", "xsi", null, "http://www.w3.org/2001/XMLSchema-instance");
+                wt.WriteAttributeString("xsi", "noNamespaceSchemaLocation",null, "app_mat.xsd");
                 wt.WriteAttributeString("xsi", "type", null, "APP_MAT_DATABASE_1");
                 wt.WriteElementString("update", DateTime.Now.ToString());
                 
