@@ -92,7 +92,7 @@ namespace APP_MACROLOGIC
                     String ktkategs = "";
 
                     mitem.d_ktm = reader.GetString(0).ToString();
-                    mitem.d_inWarehouse = reader.GetDouble(1).ToString();
+                    mitem.d_inWarehouse = reader.GetDouble(1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     mitem.d_inWarehouse = mitem.d_inWarehouse.Split(".".ToCharArray()).First().ToString();
                     mitem.d_price = reader.GetDouble(2).ToString();
                     double stock = double.Parse(mitem.d_inWarehouse);
