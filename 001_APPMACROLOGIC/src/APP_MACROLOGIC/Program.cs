@@ -77,13 +77,13 @@ namespace APP_MACROLOGIC
             OdbcCommand cmd = new OdbcCommand(comm, con);
             cmd.Parameters.AddWithValue("@n", n);
             con.Open();
-            OdbcDataReader reader;
-            reader = cmd.ExecuteReader();
+            OdbcDataReader reader = null;
 
             List<macrologic_category> mkategs = new List<macrologic_category>();
 
             try
             {
+                reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
                     macrologic_category.macrologic_item mitem = new macrologic_category.macrologic_item();
@@ -132,7 +132,7 @@ namespace APP_MACROLOGIC
             finally
             {
                 // always call Close when done reading.
-                reader.Close();
+                if (reader != null) reader.Close();
                 con.Close();
             }
             return mkategs;
