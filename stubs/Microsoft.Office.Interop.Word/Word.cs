@@ -12,7 +12,6 @@ namespace Microsoft.Office.Interop.Word
     {
         bool Visible { get; set; }
         Documents Documents { get; }
-        Application Application { get; }
         void Quit(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument);
     }
 
@@ -33,7 +32,6 @@ namespace Microsoft.Office.Interop.Word
 
         public bool Visible { get; set; }
         public Documents Documents { get; private set; }
-        public Application Application { get { return this; } }
 
         public void Quit(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument)
         {
@@ -62,14 +60,6 @@ namespace Microsoft.Office.Interop.Word
 
     public interface _Document
     {
-        void SaveAs(ref object FileName, ref object FileFormat, ref object LockComments,
-            ref object Password, ref object AddToRecentFiles, ref object WritePassword,
-            ref object ReadOnlyRecommended, ref object EmbedTrueTypeFonts,
-            ref object SaveNativePictureFormat, ref object SaveFormsData, ref object SaveAsAOCELetter,
-            ref object Encoding, ref object InsertLineBreaks, ref object AllowSubstitutions,
-            ref object LineEnding, ref object AddBiDiMarks);
-        void SaveAs(ref object FileName, ref object FileFormat, ref object LockComments,
-            ref object Password);
         void Close(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument);
     }
 

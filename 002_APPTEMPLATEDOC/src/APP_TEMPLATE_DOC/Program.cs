@@ -59,21 +59,18 @@ namespace APP_TEMPLATE_DOC
             Microsoft.Office.Interop.Word.Application();
             Microsoft.Office.Interop.Word.Document aDoc = null;
             Microsoft.Office.Interop.Word.Document bDoc = null;
-            object tmps = false;
-            object readOnly = false;
+            object confirmConversions = false;
+            object visible = false;
 
             try
             {
                 word_app.Visible = false;
-                object arg1 = filepath;
-                object arg2 = saveto;
-                object arg7 = temp;
                 // The twelfth Open parameter is Visible, so false opens the source without a visible
                 // window.
-                aDoc = word_app.Documents.Open(ref arg1, ref paramMissing, ref tmps, ref paramMissing,
+                aDoc = word_app.Documents.Open(ref filepath, ref paramMissing, ref confirmConversions, ref paramMissing,
                 ref paramMissing, ref paramMissing, ref paramMissing, ref
                 paramMissing, ref paramMissing, ref paramMissing, ref paramMissing,
-                ref readOnly, ref paramMissing, ref paramMissing, ref paramMissing,
+                ref visible, ref paramMissing, ref paramMissing, ref paramMissing,
                 ref paramMissing);
 
                 // Activate first so ActiveWindow and Selection refer to this document, not whichever
@@ -85,7 +82,7 @@ namespace APP_TEMPLATE_DOC
                 aDoc.ActiveWindow.Selection.CopyFormat();            
                 // Copy goes through the clipboard, which the Paste below reads.
                 aDoc.ActiveWindow.Selection.Copy();
-                bDoc = word_app.Documents.Open(ref arg7, ref paramMissing, ref paramMissing,
+                bDoc = word_app.Documents.Open(ref temp, ref paramMissing, ref paramMissing,
                 ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing,
                 ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing,
                 ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing,
@@ -94,12 +91,9 @@ namespace APP_TEMPLATE_DOC
                 // Pastes at the template's current selection, keeping the template's own content,
                 // headers and footers around it.
                 bDoc.ActiveWindow.Selection.Paste();
-                object format = System.Reflection.Missing.Value;
-                object pass = System.Reflection.Missing.Value;
                 // After this save bDoc is the output file, so the later save writes there again and
                 // the template file on disk stays as opened.
-                ref object zzz = ref paramMissing;
-                ((Microsoft.Office.Interop.Word._Document)bDoc).SaveAs(ref arg2, ref format, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref zzz, ref paramMissing, ref pass, ref pass);
+                bDoc.SaveAs(ref saveto, ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing, ref paramMissing);
 
                 // Document.Fields covers only the main text, so header and footer fields are updated
                 // separately through each section's Headers and Footers.
@@ -130,26 +124,20 @@ namespace APP_TEMPLATE_DOC
 
 
                 // Saves again after the field updates so the stored file holds the refreshed results.
-                object format4 = System.Reflection.Missing.Value;
-                object format3 = System.Reflection.Missing.Value;
-                object format2 = System.Reflection.Missing.Value;
-                ((Microsoft.Office.Interop.Word._Document)bDoc).SaveAs(ref arg2, ref format4, ref format3, ref format2);
+                bDoc.SaveAs(ref saveto, ref paramMissing, ref paramMissing, ref paramMissing);
 
-                object m = Type.Missing;
                 // false is wdDoNotSaveChanges: hidden Word can't ask whether to save, and the source
                 // stays as it is on disk after its fields were updated.
                 object noSave = false;
 
-                ((Microsoft.Office.Interop.Word._Document)aDoc).Close(ref noSave, ref m, ref m);
-                ((Microsoft.Office.Interop.Word._Document)bDoc).Close(ref noSave, ref m, ref m);
+                ((Microsoft.Office.Interop.Word._Document)aDoc).Close(ref noSave, ref paramMissing, ref paramMissing);
+                ((Microsoft.Office.Interop.Word._Document)bDoc).Close(ref noSave, ref paramMissing, ref paramMissing);
             }
             finally
             {
-                object t2 = false;
-                object t3 = Type.Missing;
-                object t4 = Type.Missing;
+                object noSave = false;
 
-                ((Microsoft.Office.Interop.Word._Application)word_app.Application).Quit(ref t2, ref t3, ref t4);
+                ((Microsoft.Office.Interop.Word._Application)word_app).Quit(ref noSave, ref paramMissing, ref paramMissing);
                 // Quit closes Word, and without saving whatever a failure above left open; releasing
                 // the reference lets the process exit once nothing else holds it. Only a COM object
                 // can be released.
