@@ -9,15 +9,15 @@ namespace APP_TEMPLATE_DOC
         static void Main(string[] args)
         {
             List<string> argt = new List<string>();
-            List<string> argc = new List<string>();
+            List<string> inCmds = new List<string>();
             argt.Add("--in");
             argt.Add("--out");       
             argt.Add("--temp");
             argt.Add("--help");
-            foreach(string i in args){
-                argc.Add(i);                
+            foreach(string str in args){
+                inCmds.Add(str);                
             }             
-            PArgumentsSingleton.Instance.load(argt, argc);
+            PArgumentsSingleton.Instance.load(argt, inCmds);
             try
             {             
                 // Help is checked first and returns before any path is read or Word is started.
