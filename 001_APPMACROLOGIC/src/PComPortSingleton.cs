@@ -51,18 +51,16 @@ public class PArgumentsSingleton
     /// <param name="inCmds">tablica wejsciowa w ktorej nalezy wyszukac klucze i ich wartosci</param>
     public void load(List<string> validTypes, List<string> inCmds)
     {
-        List<string> inCmds2 = new List<string>(inCmds);
-
-        for (int i = 0; i < inCmds2.Count; i++)
+        for (int i = 0; i < inCmds.Count; i++)
         {
             for (int j = 0; j < validTypes.Count; j++)
             {
-                if (inCmds2[i] == validTypes[j])
+                if (inCmds[i] == validTypes[j])
                 {
                     PArgumentsStruct s = new PArgumentsStruct();
                     s.cmd = validTypes[j];
 
-                    if (i + 1 < inCmds2.Count) s.arg = inCmds2[i + 1];
+                    if (i + 1 < inCmds.Count) s.arg = inCmds[i + 1];
                     else s.arg = "";
 
                     _args.Add(s);

@@ -26,30 +26,28 @@ public class PArgumentsSingleton
 
     public void load(List<String> validTypes, List<String> inCmds)
     {
-        List<String> _parts = new List<String>(inCmds);
-
-        for (int i = 0; i < _parts.Count; i++)
+        for (int i = 0; i < inCmds.Count; i++)
         {
             for (int j = 0; j < validTypes.Count; j++)
             {
                 // Switch names match exactly and case-sensitively.
-                if (_parts[i] == validTypes[j])
+                if (inCmds[i] == validTypes[j])
                 {
-                    PArgumentsStruct inPartitions;
-                    inPartitions.cmd = validTypes[j];
+                    PArgumentsStruct s;
+                    s.cmd = validTypes[j];
                     // The value is always the next token, even another switch: "--in --out x"
                     // gives --in the value "--out". A switch in last position gets "".
-                    if ((i + 1) < _parts.Count)
+                    if (i + 1 < inCmds.Count)
                     {
-                        inPartitions.arg = _parts[(i + 1)];
+                        s.arg = inCmds[i + 1];
                     }
                     else
                     {
-                        inPartitions.arg = "";
+                        s.arg = "";
                     }
                     // Repeated switches are all kept in order. arg returns the first, args returns
                     // every one.
-                    _args.Add(inPartitions);
+                    _args.Add(s);
                 }
 
 
@@ -86,15 +84,15 @@ public class PArgumentsSingleton
 
     public List<String> args(string type)
     {
-        List<String> rt = new List<string>();
+        List<String> values = new List<string>();
         for (int i = 0; i < _args.Count; i++)
         {
             if (_args[i].cmd == type)
             {
-                rt.Add(_args[i].arg);
+                values.Add(_args[i].arg);
             }
         }
-        return rt;
+        return values;
     }
 }
 
