@@ -91,14 +91,14 @@ namespace APP_MACROLOGIC
 
                     String ktkategs = "";
 
-                    mitem.d_ktm = reader.GetString(0).ToString();
+                    mitem.d_ktm = reader.GetString(0);
                     mitem.d_inWarehouse = reader.GetDouble(1).ToString(System.Globalization.CultureInfo.InvariantCulture);
-                    mitem.d_inWarehouse = mitem.d_inWarehouse.Split(".".ToCharArray()).First().ToString();
+                    mitem.d_inWarehouse = mitem.d_inWarehouse.Split(".".ToCharArray()).First();
                     mitem.d_price = reader.GetDouble(2).ToString();
                     double stock = double.Parse(mitem.d_inWarehouse);
                     double pr = double.Parse(mitem.d_price);
                     mitem.d_averagePrice = reader.GetDouble(3).ToString();
-                    mitem.d_name = reader.GetString(4).ToString();
+                    mitem.d_name = reader.GetString(4);
 
 
                     if(stock==0) mitem.d_price=mitem.d_averagePrice;
