@@ -61,6 +61,9 @@ namespace APP_TEMPLATE_DOC
             Microsoft.Office.Interop.Word.Document bDoc = null;
             object confirmConversions = false;
             object visible = false;
+            // false is wdDoNotSaveChanges: hidden Word can't ask whether to save, and the source
+            // stays as it is on disk after its fields were updated.
+            object noSave = false;
 
             try
             {
@@ -126,17 +129,11 @@ namespace APP_TEMPLATE_DOC
                 // Saves again after the field updates so the stored file holds the refreshed results.
                 bDoc.SaveAs(ref saveto, ref paramMissing, ref paramMissing, ref paramMissing);
 
-                // false is wdDoNotSaveChanges: hidden Word can't ask whether to save, and the source
-                // stays as it is on disk after its fields were updated.
-                object noSave = false;
-
                 ((Microsoft.Office.Interop.Word._Document)aDoc).Close(ref noSave, ref paramMissing, ref paramMissing);
                 ((Microsoft.Office.Interop.Word._Document)bDoc).Close(ref noSave, ref paramMissing, ref paramMissing);
             }
             finally
             {
-                object noSave = false;
-
                 ((Microsoft.Office.Interop.Word._Application)word_app).Quit(ref noSave, ref paramMissing, ref paramMissing);
                 // Quit closes Word, and without saving whatever a failure above left open; releasing
                 // the reference lets the process exit once nothing else holds it. Only a COM object
